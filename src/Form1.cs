@@ -1579,6 +1579,98 @@ namespace ReporteGrifoPro
             }
         }
         /// <summary>
+        /// Writes vtassbr.xlsx with the data of generaArchivoVentas: the ticket totals in dato2 and
+        /// the invoices of List_FacturasxPtoVtaEfectivo loaded into dato, a worksheet each.
+        /// </summary>
+        private bool generaArchivoVentasExcel(string ruta, DateTime desdeg, DateTime hastag)
+        {
+            try
+            {
+                exporta(desdeg, hastag, "1");
+                _ExportaExcel(ruta + "vtassbr.xlsx", new string[] { "Boletas", "Facturas" }, new DataTable[] { dato2, dato });
+                return true;
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show(e.Message); throw e;
+            }
+        }
+
+        /// <summary>
+        /// Writes cbsbr.xlsx with the data of generaArchivoCobranzas: the collections in dato, the
+        /// card rows in dato2, the ticket totals in dato3 and the invoices in dato4.
+        /// </summary>
+        private bool generaArchivoCobranzasExcel(string ruta, DateTime desdeg, DateTime hastag)
+        {
+            try
+            {
+                List_Cob2_Tarjeta(desdeg, hastag);
+                exportabOL(desdeg, hastag, "", 0);
+                exporta(desdeg, hastag, "");
+                _ExportaExcel(ruta + "cbsbr.xlsx", new string[] { "Cobranzas", "Tarjetas", "Boletas", "Facturas" }, new DataTable[] { dato, dato2, dato3, dato4 });
+                return true;
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show(e.Message); throw e;
+            }
+        }
+
+        /// <summary>
+        /// Writes the rows of List_RegistroVentas into registroventas.xlsx in the output folder.
+        /// </summary>
+        private bool ExportarDataGridViewExcel(DataTable tabla)
+        {
+            try
+            {
+                _ExportaExcel(lblRuta.Text + "\\" + "registroventas.xlsx", new string[] { "RegistroVentas" }, new DataTable[] { tabla });
+                return true;
+            }
+            catch (Exception e)
+            {
+                MessageBox.Show(e.Message); throw e;
+            }
+        }
+
+        /// <summary>
+        /// Saves a new workbook as archivo with one worksheet per table: the first row holds the
+        /// column names, then one row per data row. An existing file of that name is replaced.
+        /// </summary>
+        private void _ExportaExcel(string archivo, string[] hojas, DataTable[] tablas)
+        {
+            if (File.Exists(archivo))
+            {
+                File.Delete(archivo);
+            }
+            Excel.Application excelApp = new Excel.Application();
+            Excel.Workbook libro = excelApp.Workbooks.Add();
+            for (int h = 0; h < tablas.Length; h++)
+            {
+                Excel.Worksheet hoja;
+                if (h < libro.Worksheets.Count)
+                {
+                    hoja = (Excel.Worksheet)libro.Worksheets[h + 1];
+                }
+                else
+                {
+                    hoja = (Excel.Worksheet)libro.Worksheets.Add(After: libro.Worksheets[h]);
+                }
+                hoja.Name = hojas[h];
+                for (int c = 0; c < tablas[h].Columns.Count; c++)
+                {
+                    hoja.Cells[1, c + 1] = tablas[h].Columns[c].ColumnName;
+                    for (int f = 0; f < tablas[h].Rows.Count; f++)
+                    {
+                        hoja.Cells[f + 2, c + 1] = tablas[h].Rows[f][c];
+                    }
+                }
+            }
+            libro.SaveAs(archivo);
+            libro.Close();
+            excelApp.Quit();
+        }
+
+        /// <summary>
         /// Selecting the detailed report disables the TXT button, since button2_Click has no branch
         /// for it. The Excel button stays enabled.
         /// </summary>
