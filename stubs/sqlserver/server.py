@@ -106,41 +106,15 @@ def prelogin():
     return head + b"\xFF" + data
 
 
-def read_value(data, pos):
-    """Reads one RPC parameter (TYPE_INFO and value); returns (value, next position)."""
-    kind = data[pos]
-    pos += 1
-    if kind in (0xE7, 0xA7, 0xEF, 0xAF):
-        size, = struct.unpack_from("<H", data, pos)
-        pos += 7
-        codec = "utf-16-le" if kind in (0xE7, 0xEF) else "latin-1"
-        if size == 0xFFFF:
-            total, = struct.unpack_from("<Q", data, pos)
-            pos += 8
-            raw = b""
-            while total != 0xFFFFFFFFFFFFFFFF:
-                chunk, = struct.unpack_from("<I", data, pos)
-                pos += 4
-                if chunk == 0:
-                    break
-                raw += data[pos:pos + chunk]
-                pos += chunk
-            return (None if total == 0xFFFFFFFFFFFFFFFF else raw.decode(codec)), pos
-        length, = struct.unpack_from("<H", data, pos)
-        pos += 2
-        if length == 0xFFFF:
-            return None, pos
-        return data[pos:pos + length].decode(codec), pos + length
-    if kind in (0x26, 0x6D, 0x68):
-        length = data[pos + 1]
-        raw = data[pos + 2:pos + 2 + length]
-        pos += 2 + length
-        if length == 0:
-            return None, pos
-        if kind == 0x6D:
-            return struct.unpack("<d" if length == 8 else "<f", raw)[0], pos
-        return int.from_bytes(raw, "little", signed=True), pos
-    raise ValueError("parameter type 0x%02X not handled" % kind)
+def read_nvarchar(data, pos):
+    """Reads one NVARCHAR RPC parameter (TYPE_INFO and value); returns (value, next position)."""
+    if data[pos] != NVARCHAR:
+        raise ValueError("parameter type 0x%02X not handled" % data[pos])
+    length, = struct.unpack_from("<H", data, pos + 8)  # after type, max length and collation
+    pos += 10
+    if length == 0xFFFF:
+        return None, pos
+    return data[pos:pos + length].decode("utf-16-le"), pos + length
 
 
 def read_rpc(data):
@@ -155,7 +129,7 @@ def read_rpc(data):
     while pos < len(data) and data[pos] not in (0x80, 0xFF):
         length = data[pos]
         pname = data[pos + 1:pos + 1 + 2 * length].decode("utf-16-le")
-        params[pname.lstrip("@")], pos = read_value(data, pos + 2 + 2 * length)
+        params[pname.lstrip("@")], pos = read_nvarchar(data, pos + 2 + 2 * length)
     return name, params
 
 
@@ -219,8 +193,6 @@ class Conexion(socketserver.BaseRequestHandler):
                     self.login(data)
                 elif kind == 0x03:
                     self.rpc(data)
-                elif kind == 0x06:
-                    self.send(done(0xFD, 0x0020, 0))
                 else:
                     self.send(error(40000, "Only stored procedure calls are served.") + done(0xFD, 0x0002, 0))
         except (EOFError, ConnectionError):

@@ -13,16 +13,15 @@ namespace ReporteGrifoPro.Tests
     /// </summary>
     public class ReportTests : IClassFixture<ServidorSql>
     {
-        static string[] Genera(Ventana v, string reporte, string boton, string archivo)
+        static string Genera(Ventana v, string reporte, string boton, string archivo)
         {
             v.Elige(reporte);
             Assert.Equal(new[] { "SE GENERO SIN ERRORES." }, v.Pulsa(boton));
-            return File.ReadAllLines(Path.Combine(v.Carpeta, archivo));
+            return Path.Combine(v.Carpeta, archivo);
         }
 
-        static void Hojas(Ventana v, string archivo, params (string Hoja, int Filas)[] hojas)
+        static void Hojas(string libro, params (string Hoja, int Filas)[] hojas)
         {
-            string libro = Path.Combine(v.Carpeta, archivo);
             Assert.Equal(hojas.Select(h => h.Hoja), MiniExcel.GetSheetNames(libro));
             foreach (var hoja in hojas)
             {
@@ -37,7 +36,7 @@ namespace ReporteGrifoPro.Tests
         {
             using (var v = new Ventana())
             {
-                string[] lineas = Genera(v, "rdventas", "button2", "vtassbr.txt");
+                string[] lineas = File.ReadAllLines(Genera(v, "rdventas", "button2", "vtassbr.txt"));
                 Assert.Equal(93 * 3 + 5 * 3 + 2, lineas.Length);
                 Assert.Single(lineas.Select(l => l.Length).Distinct());
                 Assert.StartsWith("050000101/03/1612121     000000263.00000000000.00MN00.0000000BV001-00000001-00000004", lineas[0]);
@@ -58,7 +57,7 @@ namespace ReporteGrifoPro.Tests
         {
             using (var v = new Ventana())
             {
-                string[] lineas = Genera(v, "rdcobranzas", "button2", "cbsbr.txt");
+                string[] lineas = File.ReadAllLines(Genera(v, "rdcobranzas", "button2", "cbsbr.txt"));
                 Assert.Equal(31 + 62 + 93 + 5, lineas.Length);
                 Assert.Single(lineas.Select(l => l.Length).Distinct());
                 Assert.DoesNotContain(lineas, l => l.Contains("F001-00000102"));
@@ -80,9 +79,7 @@ namespace ReporteGrifoPro.Tests
         {
             using (var v = new Ventana())
             {
-                v.Elige("rdventas");
-                Assert.Equal(new[] { "SE GENERO SIN ERRORES." }, v.Pulsa("button3"));
-                Hojas(v, "vtassbr.xlsx", ("Boletas", 93), ("Facturas", 6));
+                Hojas(Genera(v, "rdventas", "button3", "vtassbr.xlsx"), ("Boletas", 93), ("Facturas", 6));
             }
         }
 
@@ -91,9 +88,7 @@ namespace ReporteGrifoPro.Tests
         {
             using (var v = new Ventana())
             {
-                v.Elige("rdcobranzas");
-                Assert.Equal(new[] { "SE GENERO SIN ERRORES." }, v.Pulsa("button3"));
-                Hojas(v, "cbsbr.xlsx", ("Cobranzas", 31), ("Tarjetas", 62), ("Boletas", 93), ("Facturas", 6));
+                Hojas(Genera(v, "rdcobranzas", "button3", "cbsbr.xlsx"), ("Cobranzas", 31), ("Tarjetas", 62), ("Boletas", 93), ("Facturas", 6));
             }
         }
 
@@ -102,9 +97,7 @@ namespace ReporteGrifoPro.Tests
         {
             using (var v = new Ventana())
             {
-                v.Elige("rbtDetallado");
-                Assert.Equal(new[] { "SE GENERO SIN ERRORES." }, v.Pulsa("button3"));
-                Hojas(v, "registroventas.xlsx", ("RegistroVentas", 378));
+                Hojas(Genera(v, "rbtDetallado", "button3", "registroventas.xlsx"), ("RegistroVentas", 378));
             }
         }
     }
