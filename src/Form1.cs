@@ -332,34 +332,36 @@ namespace ReporteGrifoPro
         {
             try
             {
-                SqlConnection CONEXION_SQL = new SqlConnection(Connection.connectionString());
-                string NomProcedimiento = "List_FacturasxPtoVtaEfectivo";
-                SqlCommand COMMAND_SQL = new SqlCommand(NomProcedimiento, CONEXION_SQL);
-                COMMAND_SQL.CommandType = CommandType.StoredProcedure;
-                // CommandTimeout is in seconds. This procedure gets 50000, while the others get
-                // 5000.
-                COMMAND_SQL.CommandTimeout = 50000;
-                // Dates are sent as strings. In a custom format, "/" prints the culture's date
-                // separator, so the text sent depends on the current culture. Example: 31 March
-                // 2016 gives "2016/03/31" when that separator is "/".
-                SqlParameter[] param = { 
-                                                new SqlParameter("@DESDE",desde.ToString("yyyy/MM/dd")),
-                                                new SqlParameter("@HASTA",hasta.ToString("yyyy/MM/dd"))
-                                            };
-                COMMAND_SQL.Parameters.AddRange(param);
-                CONEXION_SQL.Open();
-                SqlDataReader lector = COMMAND_SQL.ExecuteReader();
-                // ind "1" loads into dato for the sales file; any other value loads into dato4 for
-                // the collections file. Any error returns false without a message.
-                if (ind == "1")
+                using (SqlConnection CONEXION_SQL = new SqlConnection(Connection.connectionString()))
                 {
-                    dato.Load(lector);
+                    string NomProcedimiento = "List_FacturasxPtoVtaEfectivo";
+                    SqlCommand COMMAND_SQL = new SqlCommand(NomProcedimiento, CONEXION_SQL);
+                    COMMAND_SQL.CommandType = CommandType.StoredProcedure;
+                    // CommandTimeout is in seconds. This procedure gets 50000, while the others get
+                    // 5000.
+                    COMMAND_SQL.CommandTimeout = 50000;
+                    // Dates are sent as strings. In a custom format, "/" prints the culture's date
+                    // separator, so the text sent depends on the current culture. Example: 31 March
+                    // 2016 gives "2016/03/31" when that separator is "/".
+                    SqlParameter[] param = { 
+                                                    new SqlParameter("@DESDE",desde.ToString("yyyy/MM/dd")),
+                                                    new SqlParameter("@HASTA",hasta.ToString("yyyy/MM/dd"))
+                                                };
+                    COMMAND_SQL.Parameters.AddRange(param);
+                    CONEXION_SQL.Open();
+                    SqlDataReader lector = COMMAND_SQL.ExecuteReader();
+                    // ind "1" loads into dato for the sales file; any other value loads into dato4 for
+                    // the collections file. Any error returns false without a message.
+                    if (ind == "1")
+                    {
+                        dato.Load(lector);
+                    }
+                    else
+                    {
+                        dato4.Load(lector);
+                    }
+                    return true;
                 }
-                else
-                {
-                    dato4.Load(lector);
-                }
-                return true;
             }
             catch (Exception e)
             {
@@ -371,22 +373,24 @@ namespace ReporteGrifoPro
         {
             try
             {
-                SqlConnection CONEXION_SQL = new SqlConnection(Connection.connectionString());
-                string NomProcedimiento = "List_RegistroVentas";
-                SqlCommand COMMAND_SQL = new SqlCommand(NomProcedimiento, CONEXION_SQL);
-                COMMAND_SQL.CommandType = CommandType.StoredProcedure;
-                COMMAND_SQL.CommandTimeout = 5000;
-                SqlParameter[] param = { 
+                using (SqlConnection CONEXION_SQL = new SqlConnection(Connection.connectionString()))
+                {
+                    string NomProcedimiento = "List_RegistroVentas";
+                    SqlCommand COMMAND_SQL = new SqlCommand(NomProcedimiento, CONEXION_SQL);
+                    COMMAND_SQL.CommandType = CommandType.StoredProcedure;
+                    COMMAND_SQL.CommandTimeout = 5000;
+                    SqlParameter[] param = { 
 
-                                                new SqlParameter("@DESDE",desde.ToString("yyyy/MM/dd")),
-                                                new SqlParameter("@HASTA",hasta.ToString("yyyy/MM/dd"))
-                                            };
-                COMMAND_SQL.Parameters.AddRange(param);
-                CONEXION_SQL.Open();
-                SqlDataReader lector = COMMAND_SQL.ExecuteReader();
-                DT_VENTAS.Load(lector);
-                ExportarDataGridViewExcel(DT_VENTAS);
-                return true;
+                                                    new SqlParameter("@DESDE",desde.ToString("yyyy/MM/dd")),
+                                                    new SqlParameter("@HASTA",hasta.ToString("yyyy/MM/dd"))
+                                                };
+                    COMMAND_SQL.Parameters.AddRange(param);
+                    CONEXION_SQL.Open();
+                    SqlDataReader lector = COMMAND_SQL.ExecuteReader();
+                    DT_VENTAS.Load(lector);
+                    ExportarDataGridViewExcel(DT_VENTAS);
+                    return true;
+                }
             }
             catch (Exception e)
             {
@@ -398,39 +402,41 @@ namespace ReporteGrifoPro
         {
             try
             {
-                SqlConnection CONEXION_SQL = new SqlConnection(Connection.connectionString());
-                string NomProcedimiento = "List_TotalBoletasxPtoVtaEfectivo";
-                SqlCommand COMMAND_SQL = new SqlCommand(NomProcedimiento, CONEXION_SQL);
-                COMMAND_SQL.CommandType = CommandType.StoredProcedure;
-                COMMAND_SQL.CommandTimeout = 5000;
-                SqlParameter[] param = { 
-
-                                                new SqlParameter("@DESDE",desde.ToString("yyyy/MM/dd")),
-                                                new SqlParameter("@HASTA",hasta.ToString("yyyy/MM/dd"))
-                                            };
-                COMMAND_SQL.Parameters.AddRange(param);
-                CONEXION_SQL.Open();
-                SqlDataReader lector = COMMAND_SQL.ExecuteReader();
-                // An empty path means only the ticket totals are wanted: they go into dato3 and no
-                // file is written. Otherwise they go into dato2 and a sales file is produced.
-                if (ruta != "")
+                using (SqlConnection CONEXION_SQL = new SqlConnection(Connection.connectionString()))
                 {
-                    dato2.Load(lector);
-                    if (excel == 1)
+                    string NomProcedimiento = "List_TotalBoletasxPtoVtaEfectivo";
+                    SqlCommand COMMAND_SQL = new SqlCommand(NomProcedimiento, CONEXION_SQL);
+                    COMMAND_SQL.CommandType = CommandType.StoredProcedure;
+                    COMMAND_SQL.CommandTimeout = 5000;
+                    SqlParameter[] param = { 
+
+                                                    new SqlParameter("@DESDE",desde.ToString("yyyy/MM/dd")),
+                                                    new SqlParameter("@HASTA",hasta.ToString("yyyy/MM/dd"))
+                                                };
+                    COMMAND_SQL.Parameters.AddRange(param);
+                    CONEXION_SQL.Open();
+                    SqlDataReader lector = COMMAND_SQL.ExecuteReader();
+                    // An empty path means only the ticket totals are wanted: they go into dato3 and no
+                    // file is written. Otherwise they go into dato2 and a sales file is produced.
+                    if (ruta != "")
                     {
-                        return generaArchivoVentasExcel(ruta, desde, hasta);
+                        dato2.Load(lector);
+                        if (excel == 1)
+                        {
+                            return generaArchivoVentasExcel(ruta, desde, hasta);
+                        }
+                        else
+                        {
+                            return generaArchivoVentas(ruta, desde, hasta);
+                        }
                     }
                     else
                     {
-                        return generaArchivoVentas(ruta, desde, hasta);
+                        dato3.Load(lector);
+                        return true;
                     }
-                }
-                else
-                {
-                    dato3.Load(lector);
-                    return true;
-                }
 
+                }
             }
             catch (Exception e)
             {
@@ -442,28 +448,30 @@ namespace ReporteGrifoPro
         {
             try
             {
-                SqlConnection CONEXION_SQL = new SqlConnection(Connection.connectionString());
-                string NomProcedimiento = "List_Cob1";
-                SqlCommand COMMAND_SQL = new SqlCommand(NomProcedimiento, CONEXION_SQL);
-                COMMAND_SQL.CommandType = CommandType.StoredProcedure;
-                COMMAND_SQL.CommandTimeout = 5000;
-                SqlParameter[] param = { 
-                                                new SqlParameter("@DESDE",desde.ToString("yyyy/MM/dd")),
-                                                new SqlParameter("@HASTA",hasta.ToString("yyyy/MM/dd"))
-                                            };
-                COMMAND_SQL.Parameters.AddRange(param);
-                CONEXION_SQL.Open();
-                SqlDataReader lector = COMMAND_SQL.ExecuteReader();
-                // generaArchivoCobranzas joins other tables to dato by row position, so the row
-                // order returned here matters.
-                dato.Load(lector);
-                if (excel == 1)
+                using (SqlConnection CONEXION_SQL = new SqlConnection(Connection.connectionString()))
                 {
-                    return generaArchivoCobranzasExcel(ruta, desde, hasta);
-                }
-                else
-                {
-                    return generaArchivoCobranzas(ruta, desde, hasta);
+                    string NomProcedimiento = "List_Cob1";
+                    SqlCommand COMMAND_SQL = new SqlCommand(NomProcedimiento, CONEXION_SQL);
+                    COMMAND_SQL.CommandType = CommandType.StoredProcedure;
+                    COMMAND_SQL.CommandTimeout = 5000;
+                    SqlParameter[] param = { 
+                                                    new SqlParameter("@DESDE",desde.ToString("yyyy/MM/dd")),
+                                                    new SqlParameter("@HASTA",hasta.ToString("yyyy/MM/dd"))
+                                                };
+                    COMMAND_SQL.Parameters.AddRange(param);
+                    CONEXION_SQL.Open();
+                    SqlDataReader lector = COMMAND_SQL.ExecuteReader();
+                    // generaArchivoCobranzas joins other tables to dato by row position, so the row
+                    // order returned here matters.
+                    dato.Load(lector);
+                    if (excel == 1)
+                    {
+                        return generaArchivoCobranzasExcel(ruta, desde, hasta);
+                    }
+                    else
+                    {
+                        return generaArchivoCobranzas(ruta, desde, hasta);
+                    }
                 }
             }
             catch (Exception e)
@@ -476,22 +484,24 @@ namespace ReporteGrifoPro
         {
             try
             {
-                SqlConnection CONEXION_SQL = new SqlConnection(Connection.connectionString());
-                string NomProcedimiento = "List_Cob2_Tarjeta";
-                SqlCommand COMMAND_SQL = new SqlCommand(NomProcedimiento, CONEXION_SQL);
-                COMMAND_SQL.CommandType = CommandType.StoredProcedure;
-                COMMAND_SQL.CommandTimeout = 5000;
-                SqlParameter[] param = { 
+                using (SqlConnection CONEXION_SQL = new SqlConnection(Connection.connectionString()))
+                {
+                    string NomProcedimiento = "List_Cob2_Tarjeta";
+                    SqlCommand COMMAND_SQL = new SqlCommand(NomProcedimiento, CONEXION_SQL);
+                    COMMAND_SQL.CommandType = CommandType.StoredProcedure;
+                    COMMAND_SQL.CommandTimeout = 5000;
+                    SqlParameter[] param = { 
 
-                                                new SqlParameter("@DESDE",desde.ToString("yyyy/MM/dd")),
-                                                new SqlParameter("@HASTA",hasta.ToString("yyyy/MM/dd"))
-                                            };
-                COMMAND_SQL.Parameters.AddRange(param);
-                CONEXION_SQL.Open();
-                SqlDataReader lector = COMMAND_SQL.ExecuteReader();
-                // In the collections flow, dato2 holds the card rows, not ticket totals.
-                dato2.Load(lector);
-                return true;
+                                                    new SqlParameter("@DESDE",desde.ToString("yyyy/MM/dd")),
+                                                    new SqlParameter("@HASTA",hasta.ToString("yyyy/MM/dd"))
+                                                };
+                    COMMAND_SQL.Parameters.AddRange(param);
+                    CONEXION_SQL.Open();
+                    SqlDataReader lector = COMMAND_SQL.ExecuteReader();
+                    // In the collections flow, dato2 holds the card rows, not ticket totals.
+                    dato2.Load(lector);
+                    return true;
+                }
             }
             catch (Exception e)
             {
@@ -508,6 +518,7 @@ namespace ReporteGrifoPro
             StringBuilder fileName = new StringBuilder("vtassbr");
             fileName.Append(".txt");
             String dtm = "";
+            StreamWriter writeArchivo = null;
 
             try
             {
@@ -518,7 +529,7 @@ namespace ReporteGrifoPro
                     File.Delete(ruta + fileName);
                 }
                 //se crea el archivo
-                StreamWriter writeArchivo = new StreamWriter(ruta + fileName);
+                writeArchivo = new StreamWriter(ruta + fileName);
                 int i = 0;
                 string w = "";
                 // Points of sale are written in the order 01, 02, 03. For each one, its ticket
@@ -714,11 +725,11 @@ namespace ReporteGrifoPro
 
                 // The invoices are loaded into dato only on the first point-of-sale pass, and the
                 // rows for all three points are then filtered from that single load. This has to
-                // precede the invoice loop below. Its result is not checked: if the load fails,
-                // dato stays empty and only ticket lines are written.
-                if (o == 1)
+                // precede the invoice loop below. If the load fails, no file is reported as
+                // generated.
+                if (o == 1 && !exporta(desdeg, hastag, "1"))
                 {
-                    exporta(desdeg, hastag, "1");
+                    return false;
                 }
 
                 DataView desData1;
@@ -1008,6 +1019,13 @@ namespace ReporteGrifoPro
                 MessageBox.Show(e.Message); throw e;
 
             }
+            finally
+            {
+                if (writeArchivo != null)
+                {
+                    writeArchivo.Close();
+                }
+            }
         }
 
         /// <summary>
@@ -1023,6 +1041,7 @@ namespace ReporteGrifoPro
             StringBuilder fileName = new StringBuilder("cbsbr");
             fileName.Append(".txt");
             String dtm = "";
+            StreamWriter writeArchivo = null;
 
             try
             {
@@ -1031,7 +1050,7 @@ namespace ReporteGrifoPro
                     File.Delete(ruta + fileName);
                 }
                 //se crea el archivo
-                StreamWriter writeArchivo = new StreamWriter(ruta + fileName);
+                writeArchivo = new StreamWriter(ruta + fileName);
                 int i = 0;
 
                 foreach (DataRow row in dato.Rows)
@@ -1127,9 +1146,9 @@ namespace ReporteGrifoPro
                     // dato2 is filled only on the first row. DataTable.Load adds to the rows
                     // already present, so loading it on every row would repeat the card lines. It
                     // has to run before the card filter below in the same iteration.
-                    if (i == 1)
+                    if (i == 1 && !List_Cob2_Tarjeta(desdeg, hastag))
                     {
-                        List_Cob2_Tarjeta(desdeg, hastag);
+                        return false;
                     }
 
                     DataView desData;
@@ -1277,9 +1296,9 @@ namespace ReporteGrifoPro
 
                     // An empty path makes exportabOL load the ticket totals into dato3 and return
                     // without writing a file. This runs once, before the first dato3 filter.
-                    if (i == 1)
+                    if (i == 1 && !exportabOL(desdeg, hastag, "",0))
                     {
-                        exportabOL(desdeg, hastag, "",0);
+                        return false;
                     }
 
                     for (int k = 1; k <= 3; k++)
@@ -1407,9 +1426,9 @@ namespace ReporteGrifoPro
                         // Any ind other than "1" loads into dato4. The load sits before the first
                         // dato4 filter. Moving it below that filter would leave out the first
                         // day's PTOVTA01 invoices.
-                        if (i == 1 && k == 1)
+                        if (i == 1 && k == 1 && !exporta(desdeg, hastag, ""))
                         {
-                            exporta(desdeg, hastag, "");
+                            return false;
                         }
 
 
@@ -1577,6 +1596,13 @@ namespace ReporteGrifoPro
                 MessageBox.Show(e.Message);
             throw e;
             }
+            finally
+            {
+                if (writeArchivo != null)
+                {
+                    writeArchivo.Close();
+                }
+            }
         }
         /// <summary>
         /// Writes vtassbr.xlsx with the data of generaArchivoVentas: the ticket totals in dato2 and
@@ -1586,7 +1612,10 @@ namespace ReporteGrifoPro
         {
             try
             {
-                exporta(desdeg, hastag, "1");
+                if (!exporta(desdeg, hastag, "1"))
+                {
+                    return false;
+                }
                 _ExportaExcel(ruta + "vtassbr.xlsx", new string[] { "Boletas", "Facturas" }, new DataTable[] { dato2, dato });
                 return true;
             }
@@ -1604,9 +1633,10 @@ namespace ReporteGrifoPro
         {
             try
             {
-                List_Cob2_Tarjeta(desdeg, hastag);
-                exportabOL(desdeg, hastag, "", 0);
-                exporta(desdeg, hastag, "");
+                if (!List_Cob2_Tarjeta(desdeg, hastag) || !exportabOL(desdeg, hastag, "", 0) || !exporta(desdeg, hastag, ""))
+                {
+                    return false;
+                }
                 _ExportaExcel(ruta + "cbsbr.xlsx", new string[] { "Cobranzas", "Tarjetas", "Boletas", "Facturas" }, new DataTable[] { dato, dato2, dato3, dato4 });
                 return true;
             }

@@ -3,7 +3,9 @@
 
 Listens on 127.0.0.1 (port from the first argument, 1433 when none) and speaks enough TDS 7.4
 for System.Data.SqlClient to log in and call the report's stored procedures. Each procedure runs
-its query on a SQLite database built at start from grifo.sql beside this file.
+its query on a SQLite database built at start from grifo.sql beside this file. The procedures
+named in the environment variable GRIFO_FALLA (comma-separated) answer as if missing, so that one
+report query can be made to fail.
 """
 import os
 import socketserver
@@ -210,7 +212,7 @@ class Conexion(socketserver.BaseRequestHandler):
 
     def rpc(self, data):
         name, params = read_rpc(data)
-        sql = PROCEDIMIENTOS.get(name)
+        sql = None if name in os.environ.get("GRIFO_FALLA", "").split(",") else PROCEDIMIENTOS.get(name)
         if sql is None:
             self.send(error(2812, "Could not find stored procedure '%s'." % name, name) + done(0xFE, 0x0002, 0xE0))
             return

@@ -57,6 +57,8 @@ namespace ReporteGrifoPro.Tests
         {
             using (var v = new Ventana())
             {
+                // The pool holds two connections (App.config): a second run needs the first's back.
+                Genera(v, "rdcobranzas", "button2", "cbsbr.txt");
                 string[] lineas = File.ReadAllLines(Genera(v, "rdcobranzas", "button2", "cbsbr.txt"));
                 Assert.Equal(31 + 62 + 93 + 5, lineas.Length);
                 Assert.Single(lineas.Select(l => l.Length).Distinct());
@@ -98,6 +100,29 @@ namespace ReporteGrifoPro.Tests
             using (var v = new Ventana())
             {
                 Hojas(Genera(v, "rbtDetallado", "button3", "registroventas.xlsx"), ("RegistroVentas", 378));
+            }
+        }
+    }
+
+    /// <summary>A report of which one query fails, against a stand-in that fails that procedure.</summary>
+    public class FallaTests
+    {
+        [Theory]
+        [InlineData("rdventas", "button2", "List_FacturasxPtoVtaEfectivo")]
+        [InlineData("rdventas", "button3", "List_FacturasxPtoVtaEfectivo")]
+        [InlineData("rdcobranzas", "button2", "List_Cob2_Tarjeta")]
+        [InlineData("rdcobranzas", "button2", "List_TotalBoletasxPtoVtaEfectivo")]
+        [InlineData("rdcobranzas", "button2", "List_FacturasxPtoVtaEfectivo")]
+        [InlineData("rdcobranzas", "button3", "List_Cob2_Tarjeta")]
+        [InlineData("rdcobranzas", "button3", "List_TotalBoletasxPtoVtaEfectivo")]
+        [InlineData("rdcobranzas", "button3", "List_FacturasxPtoVtaEfectivo")]
+        public void Reporte_UnaConsultaFalla_NoSeGeneraElArchivo(string reporte, string boton, string procedimiento)
+        {
+            using (new ServidorSql(procedimiento))
+            using (var v = new Ventana())
+            {
+                v.Elige(reporte);
+                Assert.Equal(new[] { "NO SE GENERO EL ARCHIVO" }, v.Pulsa(boton));
             }
         }
     }

@@ -70,12 +70,19 @@ namespace ReporteGrifoPro.Tests
         }
     }
 
-    /// <summary>The SQL Server stand-in of stubs/sqlserver, on the port of this project's App.config.</summary>
+    /// <summary>
+    /// The SQL Server stand-in of stubs/sqlserver, on the port of this project's App.config; the
+    /// procedures in falla (comma-separated) fail.
+    /// </summary>
     public sealed class ServidorSql : IDisposable
     {
         readonly Process proceso;
 
-        public ServidorSql()
+        public ServidorSql() : this("")
+        {
+        }
+
+        internal ServidorSql(string falla)
         {
             string puerto = new SqlConnectionStringBuilder(Connection.connectionString()).DataSource.Split(',')[1];
             string dir = AppDomain.CurrentDomain.BaseDirectory;
@@ -89,6 +96,7 @@ namespace ReporteGrifoPro.Tests
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             };
+            inicio.EnvironmentVariables["GRIFO_FALLA"] = falla;
             proceso = Process.Start(inicio);
             proceso.StandardOutput.ReadLine();
             // A failed connection leaves its pool refusing at once for a while; start afresh.
