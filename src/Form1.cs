@@ -180,8 +180,9 @@ namespace ReporteGrifoPro
                         DT_VENTAS = new DataTable();
                         lblproceso.Visible = true;
                         // excel = 0 selects the fixed-width text writers. The path always ends in
-                        // a backslash, so exportabOL never takes its empty-path branch from here.
-                        if (exportabOL(desde, hasta, lblRuta.Text + "\\", 0))
+                        // a backslash, so exportaBoletas never takes its empty-path branch from
+                        // here.
+                        if (exportaBoletas(desde, hasta, lblRuta.Text + "\\", 0))
                         {
                             lblproceso.Visible = false;
                             MessageBox.Show("SE GENERO SIN ERRORES.");
@@ -263,7 +264,7 @@ namespace ReporteGrifoPro
                         lblproceso.Visible = true;
                         // excel = 1 sends the same data to the Excel writers instead of the text
                         // files.
-                        if (exportabOL(desdeFecha, hastaFecha, lblRuta.Text + "\\", 1))
+                        if (exportaBoletas(desdeFecha, hastaFecha, lblRuta.Text + "\\", 1))
                         {
                             lblproceso.Visible = false;
                             MessageBox.Show("SE GENERO SIN ERRORES.");
@@ -398,7 +399,7 @@ namespace ReporteGrifoPro
             }
         }
 
-        private bool exportabOL(DateTime desde, DateTime hasta, string ruta, int excel)
+        private bool exportaBoletas(DateTime desde, DateTime hasta, string ruta, int excel)
         {
             try
             {
@@ -1014,8 +1015,9 @@ namespace ReporteGrifoPro
             }
             catch (Exception e)
             {
-                // The message is shown and the exception rethrown. exportabOL or List_Cob1 catches
-                // it and returns false, so the user then also sees "NO SE GENERO EL ARCHIVO".
+                // The message is shown and the exception rethrown. exportaBoletas or List_Cob1
+                // catches it and returns false, so the user then also sees "NO SE GENERO EL
+                // ARCHIVO".
                 MessageBox.Show(e.Message); throw e;
 
             }
@@ -1294,9 +1296,10 @@ namespace ReporteGrifoPro
                     }
 
 
-                    // An empty path makes exportabOL load the ticket totals into dato3 and return
-                    // without writing a file. This runs once, before the first dato3 filter.
-                    if (i == 1 && !exportabOL(desdeg, hastag, "",0))
+                    // An empty path makes exportaBoletas load the ticket totals into dato3 and
+                    // return without writing a file. This runs once, before the first dato3
+                    // filter.
+                    if (i == 1 && !exportaBoletas(desdeg, hastag, "",0))
                     {
                         return false;
                     }
@@ -1633,7 +1636,7 @@ namespace ReporteGrifoPro
         {
             try
             {
-                if (!List_Cob2_Tarjeta(desdeg, hastag) || !exportabOL(desdeg, hastag, "", 0) || !exporta(desdeg, hastag, ""))
+                if (!List_Cob2_Tarjeta(desdeg, hastag) || !exportaBoletas(desdeg, hastag, "", 0) || !exporta(desdeg, hastag, ""))
                 {
                     return false;
                 }
