@@ -140,7 +140,6 @@ namespace ReporteGrifoPro
                 // year fails later, in date parsing, and the "ERROR" box is shown.
                 if (txtaño.Text != "" && txtaño.TextLength >= 4 && ind != 1)
                 {
-                    int mese = comboBox1.SelectedIndex + 1;
                     string año = txtaño.Text;
                     string mes = (comboBox1.SelectedIndex + 1).ToString();
 
@@ -235,7 +234,6 @@ namespace ReporteGrifoPro
 
                 if (txtaño.Text != "" && txtaño.TextLength >= 4 && ind != 1)
                 {
-                    int mese = comboBox1.SelectedIndex + 1;
                     string año = txtaño.Text;
                     string mes = (comboBox1.SelectedIndex + 1).ToString();
 
