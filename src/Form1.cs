@@ -573,8 +573,7 @@ namespace ReporteGrifoPro
                             dtm = w;
                             regCabecera.Append(dtm);
                             dtm = Convert.ToString(row["FECHA"]);
-                            DateTime fecha = new DateTime();
-                            fecha = Convert.ToDateTime(dtm);
+                            DateTime fecha = Convert.ToDateTime(dtm);
                             // "dd/MM/yy" turns 31 March 2016 into "31/03/16", with "/" again being
                             // the culture's separator. The value is first read back from the
                             // column's text with the current culture.
@@ -642,13 +641,11 @@ namespace ReporteGrifoPro
                             // 60-character GLOSA and RS fields.
                             regCabecera.Append(dtm.PadRight(40));
                             dtm = Convert.ToString(row["FECHAD"]);
-                            DateTime fechaD = new DateTime();
-                            fechaD = Convert.ToDateTime(dtm);
+                            DateTime fechaD = Convert.ToDateTime(dtm);
                             dtm = fechaD.ToString("dd/MM/yy");
                             regCabecera.Append(dtm);
                             dtm = Convert.ToString(row["FECHAV"]);
-                            DateTime fechaV = new DateTime();
-                            fechaV = Convert.ToDateTime(dtm);
+                            DateTime fechaV = Convert.ToDateTime(dtm);
                             dtm = fechaV.ToString("dd/MM/yy");
                             regCabecera.Append(dtm);
                             dtm = Convert.ToString(row["CODIGO"]);
@@ -769,8 +766,7 @@ namespace ReporteGrifoPro
                         dtm = w;
                         regCabecera.Append(dtm);
                         dtm = Convert.ToString(row["FECHA"]);
-                        DateTime fecha = new DateTime();
-                        fecha = Convert.ToDateTime(dtm);
+                        DateTime fecha = Convert.ToDateTime(dtm);
                         dtm = fecha.ToString("dd/MM/yy");
                         regCabecera.Append(dtm);
                         if (k == 1)
@@ -832,13 +828,11 @@ namespace ReporteGrifoPro
                         dtm = Convert.ToString(row["NUMERO"]).PadRight(40);
                         regCabecera.Append(dtm);
                         dtm = Convert.ToString(row["FECHAD"]);
-                        DateTime fechaD = new DateTime();
-                        fechaD = Convert.ToDateTime(dtm);
+                        DateTime fechaD = Convert.ToDateTime(dtm);
                         dtm = fechaD.ToString("dd/MM/yy");
                         regCabecera.Append(dtm);
                         dtm = Convert.ToString(row["FECHAV"]);
-                        DateTime fechaV = new DateTime();
-                        fechaV = Convert.ToDateTime(dtm);
+                        DateTime fechaV = Convert.ToDateTime(dtm);
                         dtm = fechaV.ToString("dd/MM/yy");
                         regCabecera.Append(dtm);
                         if (indicador == 1)
@@ -927,21 +921,20 @@ namespace ReporteGrifoPro
                             regCabecera.Append(dtm);
                         }
                         else
-                            if ("10" == Convert.ToString(row["RUC"]).ToString().Trim().Substring(0, 2))
+                            if ("10" == Convert.ToString(row["RUC"]).Trim().Substring(0, 2))
                             {
                                 dtm = Convert.ToString(row["RS"]).Trim().PadRight(60);
                                 regCabecera.Append(dtm);
 
-                                String[] words = new string[15];
                                 String ban = Convert.ToString(row["RS"]).Trim();
                                 // Repeated spaces produce empty words, which are written as 20
                                 // blanks. Words beyond the third are left out of these fields.
                                 // Split always returns at least one element, so the words.Length
                                 // >= 1 branch always runs.
-                                words = ban.Split(' ');
+                                String[] words = ban.Split(' ');
                                 if (words.Length >= 2)
                                 {
-                                    dtm = words[1].ToString() == "" ? "".PadRight(20) : words[1].ToString().PadRight(20);
+                                    dtm = words[1] == "" ? "".PadRight(20) : words[1].PadRight(20);
                                     regCabecera.Append(dtm);
                                 }
                                 else
@@ -950,7 +943,7 @@ namespace ReporteGrifoPro
                                 }
                                 if (words.Length >= 3)
                                 {
-                                    dtm = words[2].ToString() == "" ? "".PadRight(20) : words[2].ToString().PadRight(20);
+                                    dtm = words[2] == "" ? "".PadRight(20) : words[2].PadRight(20);
                                     regCabecera.Append(dtm);
                                 }
                                 else
@@ -960,7 +953,7 @@ namespace ReporteGrifoPro
 
                                 if (words.Length >= 1)
                                 {
-                                    dtm = words[0].ToString() == "" ? "".PadRight(20) : words[0].ToString().PadRight(20);
+                                    dtm = words[0] == "" ? "".PadRight(20) : words[0].PadRight(20);
                                     regCabecera.Append(dtm);
                                 }
                                 else
@@ -1064,8 +1057,7 @@ namespace ReporteGrifoPro
                     dtm = w;
                     regCabecera.Append(dtm);
                     dtm = Convert.ToString(row["FECHA"]);
-                    DateTime fecha = new DateTime();
-                    fecha = Convert.ToDateTime(dtm);
+                    DateTime fecha = Convert.ToDateTime(dtm);
                     dtm = fecha.ToString("dd/MM/yy");
                     regCabecera.Append(dtm);
                     // The account field is ten characters: four digits and six blanks. On this
@@ -1085,13 +1077,11 @@ namespace ReporteGrifoPro
                     dtm = "".PadRight(40);
                     regCabecera.Append(dtm);
                     dtm = Convert.ToString(row["FECHAD"]);
-                    DateTime fechaD = new DateTime();
-                    fechaD = Convert.ToDateTime(dtm);
+                    DateTime fechaD = Convert.ToDateTime(dtm);
                     dtm = fechaD.ToString("dd/MM/yy");
                     regCabecera.Append(dtm);
                     dtm = Convert.ToString(row["FECHAV"]);
-                    DateTime fechaV = new DateTime();
-                    fechaV = Convert.ToDateTime(dtm);
+                    DateTime fechaV = Convert.ToDateTime(dtm);
                     dtm = fechaV.ToString("dd/MM/yy");
                     regCabecera.Append(dtm);
                     regCabecera.Append("               ");
@@ -1228,17 +1218,16 @@ namespace ReporteGrifoPro
                         // This is the same name split as in generaArchivoVentas and the invoice
                         // block below. The three copies must change together to keep the layouts
                         // equal.
-                        if ("10" == Convert.ToString(rtarjeta["RUC"]).ToString().Trim().Substring(0, 2))
+                        if ("10" == Convert.ToString(rtarjeta["RUC"]).Trim().Substring(0, 2))
                         {
                             dtm = Convert.ToString(rtarjeta["RS"]).Trim().PadRight(60);
                             regTarjeta.Append(dtm);
 
-                            String[] words = new string[15];
                             String ban = Convert.ToString(rtarjeta["RS"]).Trim();
-                            words = ban.Split(' ');
+                            String[] words = ban.Split(' ');
                             if (words.Length >= 2)
                             {
-                                dtm = words[1].ToString() == "" ? "".PadRight(20) : words[1].ToString().PadRight(20);
+                                dtm = words[1] == "" ? "".PadRight(20) : words[1].PadRight(20);
                                 regTarjeta.Append(dtm);
                             }
                             else
@@ -1247,7 +1236,7 @@ namespace ReporteGrifoPro
                             }
                             if (words.Length >= 3)
                             {
-                                dtm = words[2].ToString() == "" ? "".PadRight(20) : words[2].ToString().PadRight(20);
+                                dtm = words[2] == "" ? "".PadRight(20) : words[2].PadRight(20);
                                 regTarjeta.Append(dtm);
                             }
                             else
@@ -1257,7 +1246,7 @@ namespace ReporteGrifoPro
 
                             if (words.Length >= 1)
                             {
-                                dtm = words[0].ToString() == "" ? "".PadRight(20) : words[0].ToString().PadRight(20);
+                                dtm = words[0] == "" ? "".PadRight(20) : words[0].PadRight(20);
                                 regTarjeta.Append(dtm);
                             }
                             else
@@ -1522,17 +1511,16 @@ namespace ReporteGrifoPro
                                 regTotalVentas.Append(dtm);
                                 dtm = Convert.ToString(rVentas["TIPO"]);
                                 regTotalVentas.Append(dtm);
-                                if ("10" == Convert.ToString(rVentas["RUC"]).ToString().Trim().Substring(0, 2))
+                                if ("10" == Convert.ToString(rVentas["RUC"]).Trim().Substring(0, 2))
                                 {
                                     dtm = Convert.ToString(rVentas["RS"]).Trim().PadRight(60);
                                     regTotalVentas.Append(dtm);
 
-                                    String[] words = new string[15];
                                     String ban = Convert.ToString(rVentas["RS"]).Trim();
-                                    words = ban.Split(' ');
+                                    String[] words = ban.Split(' ');
                                     if (words.Length >= 2)
                                     {
-                                        dtm = words[1].ToString() == "" ? "".PadRight(20) : words[1].ToString().PadRight(20);
+                                        dtm = words[1] == "" ? "".PadRight(20) : words[1].PadRight(20);
                                         regTotalVentas.Append(dtm);
                                     }
                                     else
@@ -1541,7 +1529,7 @@ namespace ReporteGrifoPro
                                     }
                                     if (words.Length >= 3)
                                     {
-                                        dtm = words[2].ToString() == "" ? "".PadRight(20) : words[2].ToString().PadRight(20);
+                                        dtm = words[2] == "" ? "".PadRight(20) : words[2].PadRight(20);
                                         regTotalVentas.Append(dtm);
                                     }
                                     else
@@ -1551,7 +1539,7 @@ namespace ReporteGrifoPro
 
                                     if (words.Length >= 1)
                                     {
-                                        dtm = words[0].ToString() == "" ? "".PadRight(20) : words[0].ToString().PadRight(20);
+                                        dtm = words[0] == "" ? "".PadRight(20) : words[0].PadRight(20);
                                         regTotalVentas.Append(dtm);
                                     }
                                     else
