@@ -307,7 +307,7 @@ namespace ReporteGrifoPro
                                 dv_FACTURA = new DataView();
                                 DT_VENTAS = new DataTable();
                                 // The detailed report exists only as an Excel export: the rows are
-                                // handed to ExportarDataGridViewExcel.
+                                // handed to ExportarRegistroVentasExcel.
                                 if (List_RegistroVentas(desdeFecha, hastaFecha))
                                 {
                                     lblproceso.Visible = false;
@@ -387,7 +387,7 @@ namespace ReporteGrifoPro
                     CONEXION_SQL.Open();
                     SqlDataReader lector = COMMAND_SQL.ExecuteReader();
                     DT_VENTAS.Load(lector);
-                    ExportarDataGridViewExcel(DT_VENTAS);
+                    ExportarRegistroVentasExcel(DT_VENTAS);
                     return true;
                 }
             }
@@ -1638,7 +1638,7 @@ namespace ReporteGrifoPro
         /// <summary>
         /// Writes the rows of List_RegistroVentas into registroventas.xlsx in the output folder.
         /// </summary>
-        private bool ExportarDataGridViewExcel(DataTable tabla)
+        private bool ExportarRegistroVentasExcel(DataTable tabla)
         {
             try
             {
